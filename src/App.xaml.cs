@@ -53,6 +53,16 @@ namespace Regulatory
         }
 
         /// <summary>
+        /// Constructor for the Application object: loads App.xaml and creates the root frame.
+        /// </summary>
+        public App()
+        {
+            UnhandledException += Application_UnhandledException;
+            InitializeComponent();
+            InitializePhoneApplication();
+        }
+
+        /// <summary>
         /// Log a user activity.
         /// </summary>
         public static void AnalyticsUserLog(string eventId)

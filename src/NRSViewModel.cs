@@ -305,7 +305,7 @@ namespace Regulatory
         {
             // Providers are queried through static members named Shown, Name and Version. Only
             // MissingMethodException is swallowed; any other exception leaves the method.
-            invokeAttr = BindingFlags.FlattenHierarchy | BindingFlags.Public | BindingFlags.Static;
+            invokeAttr = BindingFlags.FlattenHierarchy | BindingFlags.Public | BindingFlags.Static | BindingFlags.GetProperty;
             try
             {
                 // A provider is added only when Shown returns true.
