@@ -946,7 +946,7 @@ namespace Regulatory
         private set
         {
             _dppImage = value;
-            NotifyPropertyChanged("DPPImage");
+            NotifyPropertyChanged("DPPImageSource");
         }
     }
 
