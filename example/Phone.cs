@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -46,6 +47,9 @@ namespace Example
         /// <summary>Creates App, raises Launching and opens the page, by default the manifest's.</summary>
         public void Start(string uri = null)
         {
+            // Each start is a new process: the app's static state begins afresh.
+            typeof(App).GetField("viewModel", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            App.TitlePanelChildrenToBeRemoved = true;
             Device.Ended = null;
             new App();
             PhoneApplicationService.Current.Launch();
