@@ -22,7 +22,7 @@ namespace Regulatory
         {
             base.OnNavigatedTo(e);
             // The page has no content of its own. When it is reached by Back, it leaves straight
-            // away, terminating the app if there is no page behind it.
+            // away, terminating the app if there is no page behind it, and opens nothing.
             if (e.NavigationMode == NavigationMode.Back)
             {
                 if (NavigationService.CanGoBack)
@@ -33,6 +33,7 @@ namespace Regulatory
                 {
                     Application.Current.Terminate();
                 }
+                return;
             }
 
             // Opens the update site in the system browser, which leaves this app.

@@ -1,5 +1,6 @@
 // Test helpers: a copy of the sample device to change, and the phone's part run on it.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Example;
@@ -50,6 +51,28 @@ namespace Tests
                     break;
             }
             return output.ToString();
+        }
+
+        /// <summary>Sets the user's culture for this test; disposing restores the one before.</summary>
+        public static IDisposable Culture(string name)
+        {
+            return new CultureScope(name);
+        }
+
+        class CultureScope : IDisposable
+        {
+            readonly CultureInfo culture = CultureInfo.CurrentCulture, uiCulture = CultureInfo.CurrentUICulture;
+
+            public CultureScope(string name)
+            {
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo(name);
+            }
+
+            public void Dispose()
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.CurrentUICulture = uiCulture;
+            }
         }
 
         /// <summary>The last screen printed.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Windows.Controls;
 using Regulatory;
@@ -12,17 +11,12 @@ namespace Tests
         const string Variant = "[Software\\OEM\\Nokia\\Variant]";
         const string Sar = "[Software\\OEM\\Nokia\\SAR]";
 
-        static void Culture(string name)
-        {
-            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo(name);
-        }
-
         [Fact]
         public void SettingsLaunchShowsEverySectionFromTheDevice()
         {
-            Culture("en-US");
-
-            var screen = Phones.Device().Run().Screen();
+            string screen;
+            using (Phones.Culture("en-US"))
+                screen = Phones.Device().Run().Screen();
 
             Assert.Equal(string.Join("\n",
                 "page: /MainPage.xaml",
@@ -141,10 +135,11 @@ namespace Tests
         [InlineData("en-US", "Atlantis", "Atlantis", "1/31/2014")]
         public void CountryOfOriginAndDateFollowTheUserLanguage(string culture, string coo, string shown, string date)
         {
-            Culture(culture);
             var device = Phones.Device().Edit(Path.Combine("dpp", "coo.txt"), "China", coo);
 
-            var screen = device.Run().Screen();
+            string screen;
+            using (Phones.Culture(culture))
+                screen = device.Run().Screen();
 
             Assert.Contains("\n" + shown + "\n", screen);
             Assert.Contains("Build Creation Date " + date, screen);
