@@ -21,15 +21,13 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
-        internal NavigationEventArgs(Uri uri, object content, NavigationMode mode)
+        internal NavigationEventArgs(Uri uri, NavigationMode mode)
         {
             Uri = uri;
-            Content = content;
             NavigationMode = mode;
         }
 
         public Uri Uri { get; private set; }
-        public object Content { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
     }
 
@@ -115,7 +113,7 @@ namespace System.Windows.Navigation
         internal void Reactivate()
         {
             var page = (PhoneApplicationPage)frame.Content;
-            Run(() => page.NavigatedTo(new NavigationEventArgs(Source, page, NavigationMode.Back)));
+            Run(() => page.NavigatedTo(new NavigationEventArgs(Source, NavigationMode.Back)));
         }
 
         void Run(Action navigation)
@@ -139,7 +137,7 @@ namespace System.Windows.Navigation
         void Show(PhoneApplicationPage page, Uri source, NavigationMode mode)
         {
             var old = frame.Content as PhoneApplicationPage;
-            var args = new NavigationEventArgs(source, page, mode);
+            var args = new NavigationEventArgs(source, mode);
             if (old != null)
             {
                 if (mode == NavigationMode.New)

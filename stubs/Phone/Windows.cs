@@ -224,7 +224,6 @@ namespace System.Windows
                 { "PhoneLightThemeVisibility", light ? Visibility.Visible : Visibility.Collapsed },
                 { "PhoneDarkThemeVisibility", light ? Visibility.Collapsed : Visibility.Visible },
                 { "PhoneFontSizeNormal", 20.0 },
-                { "PhoneFontSizeMedium", 22.0 },
             };
             ApplicationLifetimeObjects = new List<object>();
         }
