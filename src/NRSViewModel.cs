@@ -558,10 +558,9 @@ namespace Regulatory
                 mvSimTargetValues.TryGetValue("PNN", out pnn);
                 mvSimTargetValues.TryGetValue("GID1", out gid1);
 
-                // This assigns the backing field, not the property, so no SIMFieldInfo change
-                // notification is raised here. Empty input, or input without pairs, leaves any
-                // previous value in place.
-                _simFieldInfo = new SIMInfo()
+                // Set through the property, so views bound to SIMFieldInfo show the new fields.
+                // Empty input, or input without pairs, leaves any previous value in place.
+                SIMFieldInfo = new SIMInfo()
                 {
                     ConfigMvSimMCC = mcc,
                     ConfigMvSimMNC = mnc,

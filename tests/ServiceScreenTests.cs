@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
@@ -135,9 +136,12 @@ namespace Tests
         public void TargetParsingReadsOnlyTheFirstLineAndSkipsPairsWithoutEquals()
         {
             Phones.Device().Run();
+            var changed = new List<string>();
+            App.ViewModel.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
 
             App.ViewModel.LoadSIMInfo("MCC=244,junk,MNC=12 ,SPN=a=b\nIMSI=1");
 
+            Assert.Contains("SIMFieldInfo", changed);
             Assert.Equal(new[] { "244", "12", "a", "" }, new[] { App.ViewModel.SIMFieldInfo.ConfigMvSimMCC, App.ViewModel.SIMFieldInfo.ConfigMvSimMNC,
                 App.ViewModel.SIMFieldInfo.ConfigMvSimSPN, App.ViewModel.SIMFieldInfo.ConfigMvSimIMSI });
         }
