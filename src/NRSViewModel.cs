@@ -756,14 +756,15 @@ namespace Regulatory
             XmlReaderSettings readerSettings = new XmlReaderSettings();
             readerSettings.XmlResolver = new XmlXapResolver();
 
-            XmlReader rdr;
             try
             {
                 // XmlXapResolver reads the manifest from the application package. Any failure
                 // yields an empty string, and a missing Version attribute yields null.
-                rdr = XmlReader.Create("WMAppManifest.xml", readerSettings);
-                rdr.ReadToDescendant("App");
-                appVersionNumber = rdr.GetAttribute("Version");
+                using (XmlReader rdr = XmlReader.Create("WMAppManifest.xml", readerSettings))
+                {
+                    rdr.ReadToDescendant("App");
+                    appVersionNumber = rdr.GetAttribute("Version");
+                }
             }
             catch { }
 
