@@ -78,9 +78,12 @@ namespace Regulatory
                         }
                     }
 
-                    // Set before the write, so it changes even if SetUiccInfo fails.
-                    App.ViewModel.SIMFieldInfo.ConfigMvSimImsiBackup = lTreatmentCodes[UiccInfoMvSimIMSIBackup];
                     lSucceeded = lNrsRuntime.SetUiccInfo(lTreatmentCodes, false);
+
+                    // Shown only once written; an empty slot keeps the card's backup, so the shown
+                    // one stays.
+                    if (lSucceeded && !string.IsNullOrEmpty(lTreatmentCodes[UiccInfoMvSimIMSIBackup]))
+                        App.ViewModel.SIMFieldInfo.ConfigMvSimImsiBackup = lTreatmentCodes[UiccInfoMvSimIMSIBackup];
 
                     if (!lSucceeded)
                     {
