@@ -178,8 +178,8 @@ namespace Regulatory
             {
                 LayoutRoot.Visibility = Visibility.Collapsed;
 
-                // privacy page is launched outside
-                if (uri.Contains("?"))
+                // privacy page is launched outside; only a "?" after the link starts its query
+                if (uri.Substring(uri.IndexOf("nokiacommonui://policies")).Contains("?"))
                 {
                     var parsedQuery = uri.Split('?');
                     var query = parsedQuery[parsedQuery.Length - 1];
