@@ -76,7 +76,7 @@ namespace Regulatory
             }
 
             // This entry is rebuilt on every visit, so it follows the current query string.
-            Items[@"{5}"] = new RichTextItem() { Text = AppResources.NwwpAdditionalInfoCopyrightNoticesText, UriString = string.Format(@"http://www.microsoft.com/mobile/opensource/{0}", legalnotice) };
+            Items[@"{5}"] = new RichTextItem() { LinkName = "CopyrightNotices", Text = AppResources.NwwpAdditionalInfoCopyrightNoticesText.Trim(), UriString = string.Format(@"http://www.microsoft.com/mobile/opensource/{0}", legalnotice) };
 
             // This must run before BuildParagraph, which inserts the Link that Initialize creates.
             // It also makes fresh Hyperlinks, so none is still held by a paragraph from an earlier
