@@ -175,33 +175,33 @@ namespace Regulatory
                     string[] mccMnc = App.ViewModel.SIMFieldInfo.ConfigMvSimIMSI.Split('-');
                     if (mccMnc.Count() > 0 && !String.IsNullOrEmpty(mccMnc[0]))
                     {
-                        newSimData[0] = mccMnc[0];
+                        newSimData[UiccInfoMvSimIMSI] = mccMnc[0];
                     }
                     else
                     {
-                        newSimData[0] = App.ViewModel.SIMFieldInfo.ConfigMvSimIMSI;
+                        newSimData[UiccInfoMvSimIMSI] = App.ViewModel.SIMFieldInfo.ConfigMvSimIMSI;
                     }
                 }
                 else if (!string.IsNullOrEmpty(App.ViewModel.SIMFieldInfo.ConfigMvSimMCC) && !string.IsNullOrEmpty(App.ViewModel.SIMFieldInfo.ConfigMvSimMNC))
                 {
-                    if (isSucceed && null != simlData && simlData.Count() > 0 && !string.IsNullOrEmpty(simlData[0]))
+                    if (isSucceed && null != simlData && simlData.Count() > 0 && !string.IsNullOrEmpty(simlData[UiccInfoMvSimIMSI]))
                     {
-                        newSimData[0] = App.ViewModel.SIMFieldInfo.ConfigMvSimMCC + App.ViewModel.SIMFieldInfo.ConfigMvSimMNC + simlData[0].Substring(App.ViewModel.SIMFieldInfo.ConfigMvSimMCC.Length + App.ViewModel.SIMFieldInfo.ConfigMvSimMNC.Length);
+                        newSimData[UiccInfoMvSimIMSI] = App.ViewModel.SIMFieldInfo.ConfigMvSimMCC + App.ViewModel.SIMFieldInfo.ConfigMvSimMNC + simlData[UiccInfoMvSimIMSI].Substring(App.ViewModel.SIMFieldInfo.ConfigMvSimMCC.Length + App.ViewModel.SIMFieldInfo.ConfigMvSimMNC.Length);
                     }
                     else
                     {
-                        newSimData[0] = App.ViewModel.SIMFieldInfo.ConfigMvSimMCC + App.ViewModel.SIMFieldInfo.ConfigMvSimMNC;
+                        newSimData[UiccInfoMvSimIMSI] = App.ViewModel.SIMFieldInfo.ConfigMvSimMCC + App.ViewModel.SIMFieldInfo.ConfigMvSimMNC;
                     }
                 }
 
-                newSimData[1] = App.ViewModel.SIMFieldInfo.ConfigMvSimSPN;
-                newSimData[2] = App.ViewModel.SIMFieldInfo.ConfigMvSimPNN;
-                newSimData[3] = App.ViewModel.SIMFieldInfo.ConfigMvSimGID1;
+                newSimData[UiccInfoMvSimSPN] = App.ViewModel.SIMFieldInfo.ConfigMvSimSPN;
+                newSimData[UiccInfoMvSimPNN] = App.ViewModel.SIMFieldInfo.ConfigMvSimPNN;
+                newSimData[UiccInfoMvSimGID1] = App.ViewModel.SIMFieldInfo.ConfigMvSimGID1;
 
                 // An empty GID1 is written as "ffff".
-                if (string.IsNullOrEmpty(newSimData[3]))
+                if (string.IsNullOrEmpty(newSimData[UiccInfoMvSimGID1]))
                 {
-                    newSimData[3] = "ffff";
+                    newSimData[UiccInfoMvSimGID1] = "ffff";
                 }
 
                 // Save all but IMSI four to five
@@ -214,7 +214,7 @@ namespace Regulatory
                     if (string.IsNullOrEmpty(simlData[UiccInfoMvSimIMSIBackup]) &&
                         IsValidImsiForBackup(imsi))
                     {
-                        newSimData[4] = imsi;
+                        newSimData[UiccInfoMvSimIMSIBackup] = imsi;
                     }
                 }
 
