@@ -104,8 +104,8 @@ namespace Regulatory
             {
                 // A darker grey (0x66) on the light theme and a lighter grey (0x99) on the dark
                 // theme.
-                var num = (byte)(UsesLightTheme ? 0x66 : 0x99);
-                return new SolidColorBrush(Color.FromArgb(0xFF, num, num, num));
+                var grey = (byte)(UsesLightTheme ? 0x66 : 0x99);
+                return new SolidColorBrush(Color.FromArgb(0xFF, grey, grey, grey));
             }
         }
 
@@ -496,43 +496,43 @@ namespace Regulatory
 
     private string FormatConfigNewTargetValue(string configTargetValue)
     {
-        string base64StringText = configTargetValue;
+        string targetValueText = configTargetValue;
 
         // Order matters here. The "&gt;&lt;" pair becomes a line break before lone "&lt;" and
         // "&gt;" are stripped, so "&lt;a&gt;&lt;b&gt;" yields "a", a new line, then "b". "&amp;"
         // is decoded after the bracket entities, so "&amp;lt;" ends as the literal text "&lt;"
         // rather than being removed.
-        if(base64StringText.Contains("&gt;&lt;"))
+        if(targetValueText.Contains("&gt;&lt;"))
         {
-            base64StringText = base64StringText.Replace("&gt;&lt;", Environment.NewLine);
+            targetValueText = targetValueText.Replace("&gt;&lt;", Environment.NewLine);
         }
 
-        if (base64StringText.Contains("&lt;"))
+        if (targetValueText.Contains("&lt;"))
         {
-            base64StringText = base64StringText.Replace("&lt;", "");
+            targetValueText = targetValueText.Replace("&lt;", "");
         }
 
-        if (base64StringText.Contains("&gt;"))
+        if (targetValueText.Contains("&gt;"))
         {
-            base64StringText = base64StringText.Replace("&gt;", "");
+            targetValueText = targetValueText.Replace("&gt;", "");
         }
 
-        if (base64StringText.Contains("&amp;"))
+        if (targetValueText.Contains("&amp;"))
         {
-            base64StringText = base64StringText.Replace("&amp;", "&");
+            targetValueText = targetValueText.Replace("&amp;", "&");
         }
 
-        if (base64StringText.Contains("&apos;"))
+        if (targetValueText.Contains("&apos;"))
         {
-            base64StringText = base64StringText.Replace("&apos;", "'");
+            targetValueText = targetValueText.Replace("&apos;", "'");
         }
 
-        if (base64StringText.Contains("&quot;"))
+        if (targetValueText.Contains("&quot;"))
         {
-            base64StringText = base64StringText.Replace("&quot;", @"""");
+            targetValueText = targetValueText.Replace("&quot;", @"""");
         }
 
-        return base64StringText;
+        return targetValueText;
     }
 
     public void LoadSIMInfo(string simInfo)
@@ -722,23 +722,23 @@ namespace Regulatory
             ItemValue = this.ApplicationVersion
         });
         
-        InfoListItem item2 = new InfoListItem();
-        item2.ItemName = "Build Creation Date";
-        item2.ItemValue = string.Empty;
+        InfoListItem buildDateItem = new InfoListItem();
+        buildDateItem.ItemName = "Build Creation Date";
+        buildDateItem.ItemValue = string.Empty;
 
         if (nrt.FindRegStringValue(ReleaseInfoKey, "BuildCreationDate"))
         {
-            item2.ItemValue = nrt.GetRegStringValue(ReleaseInfoKey, "BuildCreationDate");
+            buildDateItem.ItemValue = nrt.GetRegStringValue(ReleaseInfoKey, "BuildCreationDate");
         }
 
         // The row is added only after conversion succeeds. Any conversion failure is swallowed and
         // the row is skipped.
-        if (item2.IsValid)
+        if (buildDateItem.IsValid)
         {
             try
             {
-                item2.ItemValue = MakeRegionalConvertion(item2.ItemValue);
-                _idList.Add(item2);
+                buildDateItem.ItemValue = MakeRegionalConvertion(buildDateItem.ItemValue);
+                _idList.Add(buildDateItem);
             }
             catch { }
         }
