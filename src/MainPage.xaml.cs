@@ -205,7 +205,7 @@ namespace Regulatory
             {
                 LayoutRoot.Visibility = Visibility.Collapsed;
                 //Launch from contact support Management scene
-                var result = App.RootFrame.Navigate(new Uri("/regui;component/MainPage.xaml?operator=CMCC&path=SMS", UriKind.Relative));
+                App.RootFrame.Navigate(new Uri("/regui;component/MainPage.xaml?operator=CMCC&path=SMS", UriKind.Relative));
             }
             else
             {
